@@ -81,6 +81,21 @@ public class ProgramTests
     }
 
     [Fact]
+    public void UmlautsAreWrittenInTheSystemCodePageTheTemplateIsReadIn()
+    {
+        // A Latin-1 system: its locale is made for this run alone; cdorn lives in Lübeck.
+        string app = Directory.CreateTempSubdirectory("outlook_ads_app").FullName, home = NewHome();
+        foreach (string file in Directory.GetFiles(AppDir)) File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
+        File.WriteAllBytes(Path.Combine(app, "sig.txt"), Encoding.Latin1.GetBytes("Grüße\n@l@"));
+        Start("localedef", home, "cdorn", "-i", "de_DE", "-f", "ISO-8859-1", Path.Combine(home, "de_DE.ISO-8859-1"));
+        Start("bash", home, "cdorn", OutlookProfile, "Outlook");
+
+        Start("env", home, "cdorn", "LC_ALL=de_DE.ISO-8859-1", "LOCPATH=" + home, "mono", Path.Combine(app, "outlook_ads.exe"), "Outlook");
+
+        Assert.Equal("Grüße\nLübeck", Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(home, Signatures, "sig.txt"))));
+    }
+
+    [Fact]
     public void UnknownProfilePrintsErrorAndWritesNoSignatures()
     {
         string home = NewHome();

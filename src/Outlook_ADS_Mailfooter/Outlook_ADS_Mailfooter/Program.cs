@@ -131,7 +131,7 @@ namespace Outlook_ADS_Mailfooter
                         stringSignature = stringSignature.Replace("@extensionAttribute12@", GetProperty(Result, "extensionAttribute12"));
                }
               //Writing changed signature
-              StreamWriter OutputfooterSignatur = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Microsoft\Signatures\"+ @"sig." + element);
+              StreamWriter OutputfooterSignatur = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Microsoft\Signatures\"+ @"sig." + element, false, Encoding.Default);
               OutputfooterSignatur.Write(stringSignature);
               OutputfooterSignatur.Close();
               string[] pictureFiles = System.IO.Directory.GetFiles(System.AppDomain.CurrentDomain.BaseDirectory, "*.jpg");
