@@ -37,6 +37,14 @@ public class ProgramTests
 
     static string NewHome() => Directory.CreateTempSubdirectory("outlook_ads_home").FullName;
 
+    // A copy of the program's output folder, for a test to change its templates and pictures.
+    static string NewAppCopy()
+    {
+        string app = Directory.CreateTempSubdirectory("outlook_ads_app").FullName;
+        foreach (string file in Directory.GetFiles(AppDir)) File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
+        return app;
+    }
+
     [Fact]
     public void NoArgumentPrintsLicenceAndUsage()
     {
@@ -51,8 +59,7 @@ public class ProgramTests
     public void ProfileGetsSigAndSignaturesAreFilledFromTheUsersEntryWithPictures()
     {
         // Its own copy of the output folder, with two pictures and without the rtf template.
-        string app = Directory.CreateTempSubdirectory("outlook_ads_app").FullName, home = NewHome();
-        foreach (string file in Directory.GetFiles(AppDir)) File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
+        string app = NewAppCopy(), home = NewHome();
         File.Delete(Path.Combine(app, "sig.rtf"));
         File.WriteAllBytes(Path.Combine(app, "logo.jpg"), [0xFF, 0xD8, 1]);
         File.WriteAllBytes(Path.Combine(app, "banner.jpg"), [0xFF, 0xD8, 2]);
@@ -84,8 +91,7 @@ public class ProgramTests
     public void UmlautsAreWrittenInTheSystemCodePageTheTemplateIsReadIn()
     {
         // A Latin-1 system: its locale is made for this run alone; cdorn lives in Lübeck.
-        string app = Directory.CreateTempSubdirectory("outlook_ads_app").FullName, home = NewHome();
-        foreach (string file in Directory.GetFiles(AppDir)) File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
+        string app = NewAppCopy(), home = NewHome();
         File.WriteAllBytes(Path.Combine(app, "sig.txt"), Encoding.Latin1.GetBytes("Grüße\n@l@"));
         Start("localedef", home, "cdorn", "-i", "de_DE", "-f", "ISO-8859-1", Path.Combine(home, "de_DE.ISO-8859-1"));
         Start("bash", home, "cdorn", OutlookProfile, "Outlook");
